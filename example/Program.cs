@@ -19,12 +19,7 @@ void Show(Map m, string title)
 {
     Console.WriteLine(title);
     foreach (var c in cells)
-        Console.WriteLine($"  ({c.x},{c.z}): " + string.Join(", ", c.GetThingList(m).Select(t =>
-        {
-            Scribe_Values.node = new("thing");
-            t.ExposeData();
-            return $"{t.def.defName} {Scribe_Values.node.Value}".Trim();
-        })));
+        Console.WriteLine($"  ({c.x},{c.z}): " + string.Join(", ", c.GetThingList(m).Select(t => $"{t.def.defName} {Host.ToXml(t).Value}".Trim())));
 }
 void Tick(Map m)
 {

@@ -60,12 +60,14 @@ public static class Host
         GenSpawn.Spawn(corpse, cell, map);
     }
 
-    public static void Save(Map map, string path) => new XElement("map", map.things.Select(t =>
+    public static XElement ToXml(Thing t)
     {
         Scribe_Values.node = new(t.def.defName, new XAttribute("x", t.Position.x), new XAttribute("z", t.Position.z));
         t.ExposeData();
         return Scribe_Values.node;
-    }).ToList()).Save(path);
+    }
+
+    public static void Save(Map map, string path) => new XElement("map", map.things.Select(ToXml).ToList()).Save(path);
 
     public static void Load(string path, Map map)
     {
